@@ -75,7 +75,7 @@ namespace BocaPrinter {
                         for (int i = 0; i < iTimeout; i++) {
                             sSocketResponse += achRead[i];
                         }
-                    } catch (Exception err) { }
+                    } catch (Exception err) { return false; }
                 }
                 response_ = sSocketResponse;
             }
@@ -110,9 +110,7 @@ namespace BocaPrinter {
                 case 26: { sErrorMessage_ = "Problemas en encendido"; isError_ = true; break; }
                 case 27: { sErrorMessage_ = "Ticket NAK"; isError_ = true; break; }
                 case 28: { sErrorMessage_ = "Downloading Error"; isError_ = false; break; }
-                // Code 29 sets no value for isError_, so the caller keeps whatever value it passed
-                // in.
-                case 29: { sErrorMessage_ = "Cutter Jam"; break; }
+                case 29: { sErrorMessage_ = "Cutter Jam"; isError_ = true; break; }
                 // Codes not listed give an empty message and leave isError_ as the caller set it.
                 default: { sErrorMessage_ = ""; break; }
             }

@@ -61,7 +61,7 @@ public class FunctionsTests {
         Assert.Equal(("Sin Tickets", true), (message, isError));
         isError = false;
         printer.ErrorCodeString(29, ref message, ref isError);
-        Assert.Equal(("Cutter Jam", false), (message, isError));
+        Assert.Equal(("Cutter Jam", true), (message, isError));
         isError = true;
         printer.ErrorCodeString(99, ref message, ref isError);
         Assert.Equal(("", true), (message, isError));
